@@ -147,7 +147,6 @@ namespace SocketTcpServer
                                 bytes = socketRecvfrom.ReceiveFrom(datadn, ref fromPointdn);
                                 builder.Append(Encoding.Unicode.GetString(datadn, 0, 192));
                                 Console.WriteLine("ответ сервера: " + builder.ToString());
-                                socketdn.Shutdown(SocketShutdown.Both);
                                 socketdn.Close();
                             }
                             else
@@ -169,9 +168,7 @@ namespace SocketTcpServer
                         }
                     } while (num_s != "exit");
 
-                    socketSendto.Shutdown(SocketShutdown.Both);
                     socketSendto.Close();
-                    socketRecvfrom.Shutdown(SocketShutdown.Both);
                     socketRecvfrom.Close();
                 }
                 catch (Exception ex)
@@ -367,7 +364,6 @@ namespace SocketTcpServer
                                 tkn = builder2.ToString();
                                 Console.WriteLine("ответ сервера: " + builder2.ToString());
                                 ipPointNext = new IPEndPoint(IPAddress.Parse(ip_cl), Int32.Parse(prt_cl));
-                                socketnn.Shutdown(SocketShutdown.Both);
                                 socketnn.Close();
                             }
                             catch (Exception e1)
@@ -461,9 +457,7 @@ namespace SocketTcpServer
                 {
                     Console.WriteLine(ex.Message);
                 }
-                socketSendto.Shutdown(SocketShutdown.Both);
                 socketSendto.Close();
-                socketRecvfrom.Shutdown(SocketShutdown.Both);
                 socketRecvfrom.Close();
             }
         }

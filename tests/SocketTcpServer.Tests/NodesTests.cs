@@ -70,6 +70,13 @@ namespace SocketTcpServer.Tests
                 return WaitFor(Reply, Send(lines));
             }
 
+            public void Exit()
+            {
+                process.StandardInput.WriteLine("exit");
+                process.StandardInput.Close();
+                Assert.True(process.WaitForExit(20000), "the client did not end:\n" + Output);
+            }
+
             public void Dispose()
             {
                 if (!process.HasExited) process.Kill(true);
@@ -105,6 +112,28 @@ namespace SocketTcpServer.Tests
                 Assert.EndsWith("токен неверный", client.Command("get a 999 mip:127.0.0.1 mp:8009"));
 
                 Assert.Contains("get a 123 mip:127.0.0.1 mp:8009", client.WaitFor("Примеры:", client.Send("help")));
+            }
+        }
+
+        [Fact]
+        public void DoInOneClientSession()
+        {
+            using (Node nameNode = Server("n", "", ""))
+            using (Node dataNode = Server("d", "", "1", ""))
+            using (Node client = Client())
+            {
+                string token = client.Command("token mip:127.0.0.1 mp:8009");
+                token = token.Substring(token.Length - 3);
+                string rest = " ip:127.0.0.1 port:8005 mip:127.0.0.1 mp:8009";
+
+                Assert.Equal("IP:порт 127.0.0.1:8007 3:2", client.Command("do fs1/a1.txt tkn:" + token + rest, "", ""));
+                Assert.EndsWith("File does not exist.", client.Command("do fs2/a2.txt tkn:" + token + rest, "", ""));
+                Assert.Equal("IP:порт 127.0.0.1:8007 fs1/a1.txt", client.Command("do fs1/a1.txt tkn:999" + rest, "", ""));
+                Assert.Contains("denied", dataNode.Output);
+
+                int from = client.Output.Length;
+                client.Exit();
+                Assert.Equal("", client.Output.Substring(from).Replace("Введите команду (token, get, do, help, exit):", "").Trim());
             }
         }
     }
