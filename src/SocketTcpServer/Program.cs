@@ -212,7 +212,7 @@ namespace SocketTcpServer
                     Console.WriteLine("Слушаю порт " + prt_cl_int);
                     socketRecvfrom.Bind(ipPointRecvfrom);
                     Console.WriteLine("Сервер " + serverID + " запущен. Ожидание подключений...");
-                    while (true)
+                    while (true) try
                     {
                         StringBuilder builder = new StringBuilder();
                         int bytes = 0; // количество полученных байт
@@ -449,9 +449,13 @@ namespace SocketTcpServer
                         // отправляем ответ
                         string message = "IP:порт " + ip_nn + ":" + prt_cl_int + " " + retmess;
                         datai = Encoding.Unicode.GetBytes(message);
-                        bytes = socketSendto.SendTo(datai, ipPointNext);
+                        if (builder.ToString().IndexOf("IP") != 0) bytes = socketSendto.SendTo(datai, ipPointNext);
 
                     } // main cycle
+                    catch (Exception ex)
+                    {
+                        Console.WriteLine(ex.Message);
+                    }
                 }
                 catch (Exception ex)
                 {

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using Xunit;
@@ -91,6 +92,13 @@ namespace SocketTcpServer.Tests
             return node;
         }
 
+        // Sends one datagram as another program would, with no client waiting for the reply.
+        static void Datagram(int port, string text)
+        {
+            using (var udp = new UdpClient())
+                udp.Send(Encoding.Unicode.GetBytes(text), "127.0.0.1", port);
+        }
+
         static Node Client()
         {
             var node = new Node();
@@ -104,6 +112,11 @@ namespace SocketTcpServer.Tests
             using (Node nameNode = Server("n", "", ""))
             using (Node client = Client())
             {
+                // A first command that no handler knows must not be answered by the nameNode to itself
+                // (it looped, and its reply later reached the client as the answer to the next command);
+                // a token without mip:/mp: must not stop the nameNode.
+                Datagram(8005, "list");
+                Datagram(8005, "token");
                 string token = client.Command("token mip:127.0.0.1 mp:8009");
                 Assert.Matches(@"^IP:порт 127\.0\.0\.1:8005 \d{3}$", token);
                 token = token.Substring(token.Length - 3);
@@ -125,6 +138,11 @@ namespace SocketTcpServer.Tests
                 string token = client.Command("token mip:127.0.0.1 mp:8009");
                 token = token.Substring(token.Length - 3);
                 string rest = " ip:127.0.0.1 port:8005 mip:127.0.0.1 mp:8009";
+
+                // A file name too short to hold the dataNode's number must not stop the dataNode. Wait for its
+                // access reply: it reads that from the port the client's do also comes to.
+                Datagram(8007, "do a tkn:" + token + rest);
+                dataNode.WaitFor(Reply);
 
                 Assert.Equal("IP:порт 127.0.0.1:8007 3:2", client.Command("do fs1/a1.txt tkn:" + token + rest, "", ""));
                 Assert.EndsWith("File does not exist.", client.Command("do fs2/a2.txt tkn:" + token + rest, "", ""));
