@@ -12,7 +12,6 @@ namespace SocketTcpServer
         static void Main(string[] args)
         {
             string prt_cl = "";
-            string prt_di = "";
             string ip_cl = "";
             string ip_di = "";
             string prt_cli = "8009";
@@ -357,7 +356,6 @@ namespace SocketTcpServer
                                 // получаем ответ
                                 datann = new byte[256]; // буфер для ответа
                                 StringBuilder builder2 = new StringBuilder(); // для получения данных
-                                int bytes2 = 0; // количество полученных байт
                                 remotePoint = new IPEndPoint(IPAddress.Any, 0);
                                 bytesr = socketRecvfrom.ReceiveFrom(datann, ref remotePoint);
                                 builder2.Append(Encoding.Unicode.GetString(datann, 0, 192));
