@@ -18,7 +18,7 @@ namespace SocketTcpServer
             int[] tarray = new int[11];
             int[] portarray = new int[11];
 
-            string path = System.IO.File.ReadAllText("config.txt", Encoding.ASCII).Substring(5);
+            string path = File.ReadAllText("config.txt", Encoding.ASCII).Substring(5);
             for(int i=0;i<10;i++)
             {
                 tarray[i] = 0;
@@ -350,7 +350,7 @@ namespace SocketTcpServer
                                 EndPoint nnpoint = new IPEndPoint(IPAddress.Parse(nn_ip), nn_port);
                                 string reqstr = "";
                                 Socket socketnn = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
-                                reqstr = "access " + nn_tkn.ToString() + " mip:" + ip_nn + " mp:" + prt_cl_int.ToString() + " hep:" + prt_cl.ToString();
+                                reqstr = "access " + nn_tkn.ToString() + " mip:" + ip_nn + " mp:" + prt_cl_int.ToString() + " hep:" + prt_cl;
                                 byte[] datann = Encoding.Unicode.GetBytes(reqstr);
                                 bytes = socketnn.SendTo(datann, nnpoint);
                                 // получаем ответ
@@ -372,7 +372,7 @@ namespace SocketTcpServer
                             if (pn >= 0)
                             {
                                 string filename = path + retmess;
-                                bool filex = (num).ToString() == retmess.Substring(2, 1) & File.Exists(filename);
+                                bool filex = num.ToString() == retmess.Substring(2, 1) & File.Exists(filename);
                                 if (filex)
                                 {
                                     FileStream fs = new FileStream(filename, FileMode.Open);
