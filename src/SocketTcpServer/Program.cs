@@ -97,21 +97,21 @@ namespace SocketTcpServer
                 try
                 {
                     // адрес и порт сервера, к которому будем подключаться
-                    IPEndPoint ipPointRecvfrom = new IPEndPoint(IPAddress.Parse(ip_nn), Int32.Parse(prt_nn));
-                    IPEndPoint ipPointSendto = new IPEndPoint(IPAddress.Parse(ip_cln), prt_cli_int);
+                    IPEndPoint ipPointSendto = new IPEndPoint(IPAddress.Parse(ip_nn), Int32.Parse(prt_nn));
+                    IPEndPoint ipPointRecvfrom = new IPEndPoint(IPAddress.Parse(ip_cln), prt_cli_int);
                     // создаем сокет
                     Socket socketSendto = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
                     Socket socketRecvfrom = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
                     EndPoint srcpoint = new IPEndPoint(IPAddress.Parse(ip_nn), prt_cl_int);
                     Console.WriteLine("Слушаю порт " + prt_cli_int);
-                    socketRecvfrom.Bind(ipPointSendto);
-                    string num_s, datanode;
+                    socketRecvfrom.Bind(ipPointRecvfrom);
+                    string command, datanode;
                     do
                     {
                         Console.Write("Введите команду (token, get, do, help, exit):");
-                        num_s = Console.ReadLine();
+                        command = Console.ReadLine();
                         // отправляем данные
-                        if (num_s == "help")
+                        if (command == "help")
                         {
                             Console.WriteLine("Примеры: свед.об узлах get a 123 mip:127.0.0.1 mp:8009;\ntoken mip:127.0.0.1 mp:8009\n" +
                                               "обраб. файла do fs1/a1.txt tkn:123 ip:127.0.0.1 port:8005 mip:127.0.0.1 mp:8009" + "\n" +
@@ -120,8 +120,8 @@ namespace SocketTcpServer
                         }
                         else
                         {
-                            byte[] data = Encoding.Unicode.GetBytes(num_s);
-                            if (num_s.IndexOf("do") == 0)
+                            byte[] data = Encoding.Unicode.GetBytes(command);
+                            if (command.IndexOf("do") == 0)
                             {
                                 Console.WriteLine("Введите номер порта dataNode, по умолчанию 8007.");
                                 datanode = Console.ReadLine();
@@ -133,9 +133,9 @@ namespace SocketTcpServer
                                 EndPoint ipPointdi = new IPEndPoint(IPAddress.Parse(ip_dn), prt_di_int);
                                 Socket socketdn = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
                                 string ts_s= "1001";
-                                int t_off = num_s.IndexOf("tkn:");
-                                ts_s = num_s.Substring(t_off+4, 3);
-                                byte[] datadn = Encoding.Unicode.GetBytes(num_s);
+                                int t_off = command.IndexOf("tkn:");
+                                ts_s = command.Substring(t_off+4, 3);
+                                byte[] datadn = Encoding.Unicode.GetBytes(command);
                                 int bytes = socketdn.SendTo(datadn, ipPointdi);
                                 // получаем ответ
                                 datadn = new byte[256]; // буфер для ответа
@@ -150,9 +150,9 @@ namespace SocketTcpServer
                             }
                             else
                             {
-                                if (num_s != "exit")
+                                if (command != "exit")
                                 {
-                                    int bytes = socketSendto.SendTo(data, ipPointRecvfrom);
+                                    int bytes = socketSendto.SendTo(data, ipPointSendto);
                                     Console.WriteLine(String.Format("Отправлено {0} байт", bytes));
                                     // получаем ответ
                                     data = new byte[256]; // буфер для ответа
@@ -165,7 +165,7 @@ namespace SocketTcpServer
                                 }
                             }
                         }
-                    } while (num_s != "exit");
+                    } while (command != "exit");
 
                     socketSendto.Close();
                     socketRecvfrom.Close();
@@ -344,7 +344,7 @@ namespace SocketTcpServer
                             {
                                 retmess = " неверный token";
                             }
-                            string tkn = "";
+                            string acc = "";
                             try
                             {
                                 EndPoint nnpoint = new IPEndPoint(IPAddress.Parse(nn_ip), nn_port);
@@ -359,7 +359,7 @@ namespace SocketTcpServer
                                 remotePoint = new IPEndPoint(IPAddress.Any, 0);
                                 bytesr = socketRecvfrom.ReceiveFrom(datann, ref remotePoint);
                                 builder2.Append(Encoding.Unicode.GetString(datann, 0, 192));
-                                tkn = builder2.ToString();
+                                acc = builder2.ToString();
                                 Console.WriteLine("ответ сервера: " + builder2.ToString());
                                 ipPointNext = new IPEndPoint(IPAddress.Parse(ip_cl), Int32.Parse(prt_cl));
                                 socketnn.Close();
@@ -368,7 +368,7 @@ namespace SocketTcpServer
                             {
                                 Console.WriteLine(e1.Message);
                             }
-                            pn = tkn.IndexOf("granted");
+                            pn = acc.IndexOf("granted");
                             if (pn >= 0)
                             {
                                 string filename = path + retmess;
